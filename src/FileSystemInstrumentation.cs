@@ -76,10 +76,11 @@ namespace Telbeno.Lmo.Diagnostics.Service
         {
             try
             {
-                // A collection of entries is never written to the file; it only produces a trace
-                // error. Batched callers therefore lose their entries when this client is
-                // configured.
-                AddInTrace.WriteError("FileSystemInstrumentation::InstrumentLog - Not implemented.");
+                // Each entry is written as the single-entry overload writes it.
+                foreach (InstrumentationData entry in logData)
+                {
+                    InstrumentLog(entry);
+                }
             }
             catch (Exception exception)
             {
@@ -153,7 +154,7 @@ namespace Telbeno.Lmo.Diagnostics.Service
         {
             try
             {
-                // Delegates to the collection overload, which writes nothing and only traces.
+                // Delegates to the collection overload, which writes each entry.
                 InstrumentLog(logData);
             }
             catch (Exception exception)

@@ -85,6 +85,7 @@ namespace Telbeno.Lmo.Diagnostics.Service
         /// </summary>
         private int logEntryLimit;
         private Collection<InstrumentationData> logEntrylist;
+        private readonly object m_LogEntryLock = new object();
         #endregion Private Fields
 
         /// <summary>
@@ -115,10 +116,11 @@ namespace Telbeno.Lmo.Diagnostics.Service
         {
             try
             {
-                // Each call queues its own task. Several tasks can therefore touch the buffer and
-                // the limit at the same time, and the shown code takes no lock around them.
+                // Each call queues its own task; the lock lets one task at a time touch the buffer
+                // and the limit.
                 Task.Factory.StartNew(() => 
                     {
+                        lock (m_LogEntryLock)
                         try
                         {
                             if (logData == null)
@@ -654,11 +656,10 @@ namespace Telbeno.Lmo.Diagnostics.Service
 
             var logEntryList = new System.Collections.Generic.List<LN.LMO.Shared.Contracts.Data.LogEntryData>();
 
-            // A single entry is not added to the list, so a synchronous single-entry post sends an
-            // empty list.
             if (requestData.InstrumentationData is InstrumentationData)
             {
                 var instrumentationData = (InstrumentationData)requestData.InstrumentationData;
+                logEntryList.Add(ConvertToLogEntryData(instrumentationData));
             }
             else if (requestData.InstrumentationData is Collection<InstrumentationData>)
             {
