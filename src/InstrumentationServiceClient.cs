@@ -17,7 +17,8 @@ namespace Telbeno.Lmo.Diagnostics.Service
 {
     /// <summary>
     /// Picks the client implementation from the InstrumentationServiceClientType setting, matched
-    /// case-insensitively after ToUpper. It returns null when the setting is empty or unrecognised.
+    /// case-insensitively after ToUpperInvariant. It returns null when the setting is empty or
+    /// unrecognised.
     /// </summary>
     public static class InstrumentationServiceClientFactory
     {
@@ -40,10 +41,7 @@ namespace Telbeno.Lmo.Diagnostics.Service
                         return null;
                     }
                     IInstrumentationServiceClient iinstrumentationService = null;
-                    // ToUpper uses the current culture, so under some cultures, such as Turkish,
-                    // the letter i may not map to the expected capital and a configured value may
-                    // fail to match.
-                    switch (serviceClientType.ToUpper())
+                    switch (serviceClientType.ToUpperInvariant())
                     {
                         case "FILESYSTEM":
                             iinstrumentationService = new FileSystemInstrumentation();
@@ -428,7 +426,7 @@ namespace Telbeno.Lmo.Diagnostics.Service
                 Uri callURI = new Uri(requestData.Request.Address.GetLeftPart(UriPartial.Authority));
                 var cookieContainer = CookieHelper.GetUriCookieContainer(callURI);
                 requestData.Request.CookieContainer = cookieContainer;
-                using (Stream dataStream = requestData.Request.GetRequestStream())
+                using (Stream dataStream = requestData.Request.EndGetRequestStream(asynchronousResult))
                     dataStream.Write(byteArray, 0, byteArray.Length);
                 // GetResponse on one HttpWebRequest returns the same response each time it is
                 // called, so the cookies are read from the same reply here.
