@@ -6,7 +6,7 @@ using Telbeno.Lmo.Logger;
 namespace Telbeno.Lmo.Diagnostics.Service
 {
     /// <summary>
-    /// The Instrumentation class is used to perform instrumentationn
+    /// The Instrumentation class is used to perform instrumentation
     /// </summary>
     public sealed class Instrumentation : IInstrumentation
     {

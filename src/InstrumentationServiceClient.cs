@@ -26,7 +26,7 @@ namespace Telbeno.Lmo.Diagnostics.Service
         /// Gets ServiceClient.
         /// </summary>
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes",
-            Justification = "Exception notneeded to be exposed to the caller")]
+            Justification = "Exception not needed to be exposed to the caller")]
         public static IInstrumentationServiceClient ServiceClient
         {
             get
@@ -319,7 +319,7 @@ namespace Telbeno.Lmo.Diagnostics.Service
 
         #region PrivateMethods
 
-        private static bool CustomXertificateValidation(
+        private static bool CustomCertificateValidation(
             object sender,
             System.Security.Cryptography.X509Certificates.X509Certificate cert,
             System.Security.Cryptography.X509Certificates.X509Chain chain,
@@ -606,7 +606,7 @@ namespace Telbeno.Lmo.Diagnostics.Service
                     // This replaces the process-wide certificate callback for every HTTPS request
                     // made by the add-in, not just instrumentation requests. It is set after
                     // WebRequest.Create but before any connection is made.
-                    System.Net.ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CustomXertificateValidation);
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CustomCertificateValidation);
                     requestData.Request = request;
                     requestData.Request.Method = "POST";
                     request.AutomaticDecompression
