@@ -483,8 +483,7 @@ namespace Telbeno.Lmo.Diagnostics.Service
                                                    requestData.InstrumentationData);
                         break;
                 }
-                byte[] postData = memoryStream.ToArray();
-                return postData;
+                return memoryStream.ToArray();
             }
             finally
             {
@@ -642,8 +641,6 @@ namespace Telbeno.Lmo.Diagnostics.Service
         [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "e")]
         private static void GetResponse(InstrumentationServiceRequestData requestData)
         {
-            var instrumentationDataCollection = new Collection<InstrumentationData>();
-
             if (requestData == null ||
                 requestData.Request == null)
             {
