@@ -40,14 +40,14 @@ namespace Telbeno.Lmo.Diagnostics.Service
                         AddInTrace.WriteError("Instrumentation service client type not configured.");
                         return null;
                     }
-                    IInstrumentationServiceClient iinstrumentationService = null;
+                    IInstrumentationServiceClient serviceClient = null;
                     switch (serviceClientType.ToUpperInvariant())
                     {
                         case "FILESYSTEM":
-                            iinstrumentationService = new FileSystemInstrumentation();
+                            serviceClient = new FileSystemInstrumentation();
                             break;
                         case "LMOINSTRUMENTATIONSERVICE":
-                            iinstrumentationService = new InstrumentationServiceClient();
+                            serviceClient = new InstrumentationServiceClient();
                             break;
                         default:
                             AddInTrace.WriteError
@@ -56,7 +56,7 @@ namespace Telbeno.Lmo.Diagnostics.Service
                     }
                     // A new instance is returned on every call, so each caller gets its own buffer
                     // and URIs.
-                    return iinstrumentationService;
+                    return serviceClient;
                 }
                 catch (Exception exception)
                 {
@@ -82,7 +82,7 @@ namespace Telbeno.Lmo.Diagnostics.Service
         /// stays 0, and every buffered entry is flushed immediately.
         /// </summary>
         private int logEntryLimit;
-        private Collection<InstrumentationData> logEntrylist;
+        private Collection<InstrumentationData> logEntryList;
         private readonly object m_LogEntryLock = new object();
         #endregion Private Fields
 
@@ -136,19 +136,19 @@ namespace Telbeno.Lmo.Diagnostics.Service
                                 // The lowered limit is kept after the flush. Later entries are
                                 // then sent in batches of the shutdown-time count; a count of 0
                                 // means every entry is sent on its own.
-                                logEntryLimit = logEntrylist.Count;
+                                logEntryLimit = logEntryList.Count;
                             }
                             else
                             {
-                                logEntrylist.Add(logData);
+                                logEntryList.Add(logData);
                             }
-                            if (logEntrylist.Count >= logEntryLimit)
+                            if (logEntryList.Count >= logEntryLimit)
                             {
                                 // The full buffer instance is passed to the batch send and a new
                                 // collection replaces it. The old collection is not modified
                                 // afterwards, so the queued post still sees every entry in it.
-                                InstrumentLog(logEntrylist);
-                                logEntrylist = new Collection<InstrumentationData>();
+                                InstrumentLog(logEntryList);
+                                logEntryList = new Collection<InstrumentationData>();
                             }
                         }
                         catch (Exception exception)
@@ -505,7 +505,7 @@ namespace Telbeno.Lmo.Diagnostics.Service
             // The buffer is created before the URL check, so the single-entry method works even
             // without a configured service. With a limit of 0, each entry flushes to a null URI,
             // which is only traced.
-            logEntrylist = new Collection<InstrumentationData>();
+            logEntryList = new Collection<InstrumentationData>();
             if (!string.IsNullOrWhiteSpace(serviceBaseUri))
             {
                 // int.Parse throws when the setting is missing or non-numeric. That exception
